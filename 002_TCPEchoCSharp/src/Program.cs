@@ -56,8 +56,7 @@ namespace TCPEchoCSharp
                 catch (Exception e)
                 {
                     Console.WriteLine(e.Message);
-                    // If Accept itself threw, clntSock is still null here.
-                    clntSock.Close();
+                    clntSock?.Close();
                 }
             }
         }

@@ -78,11 +78,11 @@ namespace Robotics.RDS
             _state.Command=CommandType;
 
             string timestr = Encoding.ASCII.GetString(rcvBuffer, 1, 10);
-            float time = float.Parse(timestr);
+            float.TryParse(timestr, out float time);
             LogInfo("time = " + time);  
  
             string numberstr = Encoding.ASCII.GetString(rcvBuffer, 11, 10);
-            float number = float.Parse(numberstr);
+            float.TryParse(numberstr, out float number);
             LogInfo("number = " + number);  
 
 
