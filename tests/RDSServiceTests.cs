@@ -98,6 +98,19 @@ namespace Tests
         }
 
         [Fact]
+        public void CommandsAreTakenWholeHoweverTheyArrive()
+        {
+            Send("p       180       0.5q        90       1.5", "time = 180", "number = 0.5", "packet accepted",
+                "time = 90", "number = 1.5", "rotateCode accepted");
+            Send("p       2");
+            Assert.Null(service.Log.Next(1));
+            Send("00       0.7", "time = 200", "number = 0.7", "packet accepted");
+            Assert.Equal(180f, Take<Forward>(service.Subscriber).Body.Distance);
+            Assert.Equal(90f, Take<Rotate>(service.Subscriber).Body.Angle);
+            Assert.Equal(0.7f, Take<Forward>(service.Subscriber).Body.Power);
+        }
+
+        [Fact]
         public void OtherCodeClosesTheSystem()
         {
             Send("x         1         2", "time = 1", "number = 2", "undefined code: Syetem CLOSED");

@@ -55,6 +55,7 @@ namespace Robotics.RDS
             tcpServer = new TcpListener(IPAddress.Any, servPort);
             tcpServer.Start();
             clntSock = tcpServer.AcceptSocket();
+            tcpServer.Stop();
             LogInfo("iPhone accepted");
 
             receiveTCP tmp = new receiveTCP(clntSock,_mainPort);
@@ -105,6 +106,7 @@ namespace Robotics.RDS
                 case shutdownCode:
                     LogInfo("ENDCODE accepted");
                     thread.Abort();
+                    clntSock.Close();
                     break;
  
 
@@ -139,6 +141,7 @@ namespace Robotics.RDS
     class receiveTCP
     {
         public const int BUFSIZE = 32;
+        public const int CMDSIZE = 21; // a code, then two numbers of 10 characters each
         private const char errorCode = 'e';
         public Socket clntSock;
         public RDSOperations mainport;
@@ -151,13 +154,15 @@ namespace Robotics.RDS
 
         public void receiveMsg()
         {
-            byte[] temRcvBuffer = new byte[BUFSIZE];
             while (true)
             {
-                int recvMsgSize;
+                byte[] temRcvBuffer = new byte[BUFSIZE];
+                int recvMsgSize = 0;
+                int bytesRcvd;
                 
-                recvMsgSize = clntSock.Receive(temRcvBuffer, 0, temRcvBuffer.Length, SocketFlags.None);
-                if (recvMsgSize > 0)
+                while (recvMsgSize < CMDSIZE && (bytesRcvd = clntSock.Receive(temRcvBuffer, recvMsgSize, CMDSIZE - recvMsgSize, SocketFlags.None)) > 0)
+                    recvMsgSize += bytesRcvd;
+                if (recvMsgSize == CMDSIZE)
                 {
                     mainport.Post(new SetCommand(temRcvBuffer));
                 }
@@ -166,6 +171,7 @@ namespace Robotics.RDS
                     temRcvBuffer[0] = (byte)errorCode;
                     temRcvBuffer[1] = 0;
                     mainport.Post(new SetCommand(temRcvBuffer));
+                    clntSock.Close();
                     break;
                 }
                 
