@@ -19,8 +19,8 @@ namespace Tests
 {
     /// <summary>
     /// Runs the test classes by name and each class's tests in the order they are written: the
-    /// RDSService that RDSServiceTests starts keeps TCP port 8000 bound to the end of the run, so
-    /// that class comes after the others that need the port, and its ENDCODE test comes last.
+    /// RDSService that RDSServiceTests starts holds TCP port 8000 until its ENDCODE test, so that
+    /// class comes after the others that need the port, and its ENDCODE test comes last.
     /// </summary>
     public class InOrder : ITestCollectionOrderer, ITestCaseOrderer
     {
