@@ -33,9 +33,8 @@ namespace UDPThreadCSharp
 						// Receive replaces the preallocated buffer with a new array sized exactly
 						// to the datagram, so BUFSIZE never limits message length.
 						buf = clntSock.Receive(ref remoteEndPoint);
-                        int portNum = buf.Length;
 
-						logger.print("Received: " + Encoding.ASCII.GetString(buf, 0, portNum));
+						logger.print("Received: " + Encoding.ASCII.GetString(buf, 0, buf.Length));
 
 						// Replies to the endpoint just filled in by Receive, so each echo returns
 						// to its own sender.
