@@ -51,15 +51,14 @@ namespace Robotics.RDS
 
         protected override void Start()
         {
-            TcpListener tcpServer = null;
-            tcpServer = new TcpListener(IPAddress.Any, servPort);
+            TcpListener tcpServer = new TcpListener(IPAddress.Any, servPort);
             tcpServer.Start();
             clntSock = tcpServer.AcceptSocket();
             tcpServer.Stop();
             LogInfo("iPhone accepted");
 
-            receiveTCP tmp = new receiveTCP(clntSock,_mainPort);
-            thread = new Thread(new ThreadStart(tmp.receiveMsg));
+            receiveTCP receiver = new receiveTCP(clntSock,_mainPort);
+            thread = new Thread(new ThreadStart(receiver.receiveMsg));
             thread.Start();
             base.Start();
         }
@@ -119,8 +118,8 @@ namespace Robotics.RDS
         [ServiceHandler(ServiceHandlerBehavior.Exclusive)]
         public IEnumerator<ITask> SendMsgHandler(SendMsg sendMsg)
         {
-            string tmp = string.Format("{0,1}{1,10}{2,10}", _state.Command, _state.Distance, _state.Power);
-            rcvBuffer = Encoding.ASCII.GetBytes(tmp); 
+            string msg = string.Format("{0,1}{1,10}{2,10}", _state.Command, _state.Distance, _state.Power);
+            rcvBuffer = Encoding.ASCII.GetBytes(msg); 
             clntSock.Send(rcvBuffer, 0, rcvBuffer.Length, SocketFlags.None);
             sendMsg.ResponsePort.Post(DefaultUpdateResponseType.Instance);
             yield break;
